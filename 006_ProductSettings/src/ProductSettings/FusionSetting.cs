@@ -6,8 +6,8 @@ namespace ProductSettings
 
         /// <summary>
         /// Maps the level of detail in CommonSettings.lod (1 to 15) to a mesh quality class from 0
-        /// to 4. Values are grouped in threes, except that 11 goes to High and 9, 10 and 12 go to
-        /// Ultra. The default lod of 8 gives High.
+        /// to 4. Values are grouped in threes: 1-3, 4-6, 7-9, 10-12 and 13-15. The default lod of 8
+        /// gives High.
         /// </summary>
         public static int getMeshQuality()
         {
@@ -41,10 +41,10 @@ namespace ProductSettings
                     break;
                 case 8: meshQuality = MeshQualityHigh;
                     break;
-                case 11: meshQuality = MeshQualityHigh;
+                case 9: meshQuality = MeshQualityHigh;
                     break;
 
-                case 9: meshQuality = MeshQualityUltra;
+                case 11: meshQuality = MeshQualityUltra;
                     break;
                 case 10: meshQuality = MeshQualityUltra;
                     break;
