@@ -1,9 +1,10 @@
 using ProductSettings;
 using Xunit;
 
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace CoreTests
 {
-    [Collection("settings")]
     public class ProductSettingsTests
     {
         [Theory]

@@ -21,6 +21,31 @@ namespace VMModelContainer
         public int materialIndex;
         public VMMaterial faceMaterial;
 
+        public VMFace()
+        {
+            vertices = new List<Point3D>();
+            uvList = new List<VMUVPoint>();
+            indices = new List<int>();
+            normalIndices = new List<int>();
+            normals = new List<Point3D>();
+            faceMaterial = new VMMaterial();
+        }
+
+        /// <summary>
+        /// A copy with lists of its own; the material is shared.
+        /// </summary>
+        public VMFace(VMFace face)
+        {
+            vertices = new List<Point3D>(face.vertices);
+            uvList = new List<VMUVPoint>(face.uvList);
+            indices = new List<int>(face.indices);
+            normalIndices = new List<int>(face.normalIndices);
+            normals = new List<Point3D>(face.normals);
+            materialIndex = face.materialIndex;
+            faceMaterial = face.faceMaterial;
+            Transformation = face.Transformation;
+        }
+
         /// <summary>
         /// Builds a new face with equal vertices merged and triangles re-indexed to the merged
         /// list. Expects iFace.vertices and, when normals are enabled, iFace.normals to hold a

@@ -2,7 +2,6 @@ namespace VMModelContainer
 {
     using System.Windows.Media.Media3D;
     using System.Collections.Generic;
-    using RvtOBJ.Settings;
 using System;
     public class RevTree
     {       

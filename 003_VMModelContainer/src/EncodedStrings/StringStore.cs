@@ -1,0 +1,14 @@
+namespace EncodedStrings
+{
+    /// <summary>
+    /// The product's hidden string table is not shipped: every number answers the same neutral
+    /// form "#number|*", which names the number and stays a valid file-dialog filter.
+    /// </summary>
+    internal static class StringStore
+    {
+        internal static string GetString(int index)
+        {
+            return "#" + index + "|*";
+        }
+    }
+}
