@@ -115,7 +115,7 @@ namespace VWChecker
                 if (currentLicenseType != licenseType.Full)
                 {
                     Ping pingSender = new Ping();
-                    string address = "203.0.113.10";
+                    string address = Environment.GetEnvironmentVariable("VWCHECKER_PING_HOST") ?? "203.0.113.10";
                     byte[] buffer = new byte[32];
                     int timeout = 1000;
                     PingOptions options = new PingOptions();
