@@ -33,23 +33,23 @@ namespace WriterFactory {
             {
                 // Materials are named by their list position, which matches the "usemtl" index
                 // written for each face.
-                _materialWriter.Write("newmtl " + i);
+                _materialWriter.Write("\nnewmtl " + i);
                 if (iVmMaterialList[i].AmbientColor != null)
                 {
-                    _materialWriter.Write("\nKa " + iVmMaterialList[i].AmbientColor.R.ToString(ci) + " " + iVmMaterialList[i].AmbientColor.G.ToString(ci) + " " + iVmMaterialList[i].AmbientColor.B.ToString(ci));
+                    _materialWriter.Write("\nKa " + iVmMaterialList[i].AmbientColor.Red.ToString(ci) + " " + iVmMaterialList[i].AmbientColor.Green.ToString(ci) + " " + iVmMaterialList[i].AmbientColor.Blue.ToString(ci));
                 }
                 if (iVmMaterialList[i].DiffuseColor != null)
                 {
-                    _materialWriter.Write("\nKd " + iVmMaterialList[i].DiffuseColor.R.ToString(ci) + " " + iVmMaterialList[i].DiffuseColor.G.ToString(ci) + " " + iVmMaterialList[i].DiffuseColor.B.ToString(ci));
+                    _materialWriter.Write("\nKd " + iVmMaterialList[i].DiffuseColor.Red.ToString(ci) + " " + iVmMaterialList[i].DiffuseColor.Green.ToString(ci) + " " + iVmMaterialList[i].DiffuseColor.Blue.ToString(ci));
                 }
                 if (iVmMaterialList[i].SpecularColor != null)
                 {
-                    _materialWriter.Write("\nKs " + iVmMaterialList[i].SpecularColor.R.ToString(ci) + " " + iVmMaterialList[i].SpecularColor.G.ToString(ci) + " " + iVmMaterialList[i].SpecularColor.B.ToString(ci));
+                    _materialWriter.Write("\nKs " + iVmMaterialList[i].SpecularColor.Red.ToString(ci) + " " + iVmMaterialList[i].SpecularColor.Green.ToString(ci) + " " + iVmMaterialList[i].SpecularColor.Blue.ToString(ci));
                 }
 
                 // Opacity comes from the diffuse alpha, so this line needs DiffuseColor to be set
                 // even though the checks above allow it to be null.
-                _materialWriter.Write("\nd " + iVmMaterialList[i].DiffuseColor.A.ToString(ci));
+                _materialWriter.Write("\nd " + iVmMaterialList[i].DiffuseColor.Alpha.ToString(ci));
             }
             // The library is closed here. CloseOpenFiles may close it again later.
             _materialWriter.Close();
@@ -130,7 +130,7 @@ namespace WriterFactory {
                 try
                 {
                     //has to be consisteent with the index,
-                    _objStreamWriter.Write("g " + iPart.partName);
+                    _objStreamWriter.Write("\ng " + iPart.partName);
 
                     Matrix3D tTransformation;
 
@@ -238,14 +238,15 @@ namespace WriterFactory {
                             {
                                 if (CommonSettings.getSettings.Normals)
                                 {
-                                    // OBJ indices count across the whole file, so each face-local
-                                    // index is offset by the vertices and normals already written.
-                                    // After 8 vertices, local index 1 becomes 9.
-                                    _objStreamWriter.Write(String.Format(ci, "\nf {0}//{1} {2}//{3} {4}//{5}", tVMFace.indices[i] + _wrtingVerticesCount, tVMFace.normalIndices[i] + _wrtingNormalsCount, tVMFace.indices[i + 1] + _wrtingVerticesCount, tVMFace.normalIndices[i + 1] + _wrtingNormalsCount, tVMFace.indices[i + 2] + _wrtingVerticesCount, tVMFace.normalIndices[i + 2] + _wrtingNormalsCount));
+                                    // OBJ indices count from 1 across the whole file, so each
+                                    // face-local index is offset by the vertices and normals
+                                    // already written, plus one. After 8 vertices, local index 1
+                                    // becomes 10.
+                                    _objStreamWriter.Write(String.Format(ci, "\nf {0}//{1} {2}//{3} {4}//{5}", tVMFace.indices[i] + _wrtingVerticesCount + 1, tVMFace.normalIndices[i] + _wrtingNormalsCount + 1, tVMFace.indices[i + 1] + _wrtingVerticesCount + 1, tVMFace.normalIndices[i + 1] + _wrtingNormalsCount + 1, tVMFace.indices[i + 2] + _wrtingVerticesCount + 1, tVMFace.normalIndices[i + 2] + _wrtingNormalsCount + 1));
                                 }
                                 else
                                 {
-                                    _objStreamWriter.Write(String.Format(ci, "\nf {0} {1} {2}", tVMFace.indices[i] + _wrtingVerticesCount, tVMFace.indices[i + 1] + _wrtingVerticesCount, tVMFace.indices[i + 2] + _wrtingVerticesCount));
+                                    _objStreamWriter.Write(String.Format(ci, "\nf {0} {1} {2}", tVMFace.indices[i] + _wrtingVerticesCount + 1, tVMFace.indices[i + 1] + _wrtingVerticesCount + 1, tVMFace.indices[i + 2] + _wrtingVerticesCount + 1));
                                 }
                             }
 
