@@ -19,7 +19,8 @@ namespace CommonFiles
             DXF_Converter,
             AR_VR,
             ALL,
-            
+            MC,
+            STEP,
         }
 
         /// <summary>

@@ -4,7 +4,6 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using Autodesk.Revit.Attributes;
 using System.Windows.Forms;
-using RvtOBJ_Container;
 using WF = System.Windows.Forms;
 
 namespace CsvExport

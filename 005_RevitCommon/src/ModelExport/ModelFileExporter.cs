@@ -20,11 +20,11 @@ namespace ModelExport
         public bool WriteModel(VMModelContainer.RevTree RvtTree, List<VMModelContainer.VMMaterial> RvtMaterials, WriterFactory.WriterFactoryInterface OBJWriter, List<VMModelContainer.BaseCamera> _RvtCameras, String _t_openOBJPath, String _s_SaveDir)
         {
             bool IsFreeRun = false;
-            if (VWChecker.VWLicense.License().LicenseType == VWChecker.VWLicense.licenseType.FREE)
+            if (VWChecker.VWLicense.License().LicenseType == VWChecker.VWLicense.licenseType.Full)
             {
                 IsFreeRun = true;
             }
-            if (OBJWriter.OutputType == CommonFiles.ProductInfocs.ProductName.PLY)
+            if (OBJWriter.OutputType == CommonFiles.ProductInfocs.ProductName.PLY_Converter)
             {
                 exportFlag = 1;
             }
@@ -42,7 +42,7 @@ namespace ModelExport
                     string n = Part.Key;
                     //Write Object node
                     OBJWriter.OpenTreeNode(n);
-                    if (OBJWriter.OutputType == CommonFiles.ProductInfocs.ProductName.PLY)
+                    if (OBJWriter.OutputType == CommonFiles.ProductInfocs.ProductName.PLY_Converter)
                     {
                         foreach (VMModelContainer.VMPart p in Part.Value)
                         {
@@ -94,7 +94,7 @@ namespace ModelExport
                     //Close object node
                     OBJWriter.CloseTreeNode();
                 }
-                if (OBJWriter.OutputType == CommonFiles.ProductInfocs.ProductName.PLY)
+                if (OBJWriter.OutputType == CommonFiles.ProductInfocs.ProductName.PLY_Converter)
                 {
                     // For PLY, ambient, emissive and specular are overwritten with the diffuse
                     // color on the caller's material objects, so the change persists after this

@@ -281,7 +281,7 @@ namespace RevitRegistryScan
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal static void InitializeRuntime()
         {
-            Bootstrap.BootstrapGuard.Warmup();
+            Bootstrap.Initializer.WarmUp();
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -410,7 +410,7 @@ namespace RevitRegistryScan
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal static void WriteText(object a, object o)
         {
-            ((RenderMaterial)a).tOl4iINRP9((string)o);
+            ((RenderMaterial)a).DiffuseMapPath = (string)o;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]

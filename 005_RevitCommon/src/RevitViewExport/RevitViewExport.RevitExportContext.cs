@@ -114,8 +114,6 @@ namespace RevitViewExport
         {
             try
             {
-                GetFullName(GetParentDirectory(new DirectoryInfo((string)GetFolderPath(Environment.SpecialFolder.CommonDesktopDirectory))));
-
                 if (GetCount(((Autodesk.Revit.UI.Selection.Selection)GetSelection(uiDocument)).GetElementIds()) > 0)
                 {
                     selectionOnly = true;

@@ -1,7 +1,6 @@
 using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
-using Autodesk.Revit.DB.Analysis;
 using Autodesk.Revit.UI;
 using System.Windows.Forms;
 
@@ -9,8 +8,6 @@ using Element = Autodesk.Revit.DB.Element;
 using System.Collections.Concurrent;
 using Autodesk.Revit.UI.Selection;
 
-using CommonOBJWriter;
-using Revit = Autodesk.Revit.Utility;
 
 namespace UnitConversion
 {

@@ -29,7 +29,7 @@ namespace ViewExport
 
         public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
         {
-            if (!VWLicense.License().checkProductLicense())
+            if (!VWLicense.License(CommonFiles.ProductInfocs.AppliactionName.Revit.ToString(), CommonFiles.ProductInfocs.ProductName.OBJ_Converter.ToString()).checkProductLicense())
             {
                 MessageBox.Show(ResolveString(8), ResolveString(124));
                 return Result.Failed;
@@ -134,7 +134,7 @@ namespace ViewExport
             ModelFileExporter modelFileExporter = new ModelFileExporter();
             WriterFactoryInterface WriterFactoryInterface = new CommonOBJWriterFactory();
             WriterFactoryInterface.FilePath = saveFileDialog.FileName;
-            WriterFactoryInterface.OutputType = CommonFiles.ProductInfocs.ProductName.OBJ;
+            WriterFactoryInterface.OutputType = CommonFiles.ProductInfocs.ProductName.OBJ_Converter;
             WriterFactoryInterface.m_ProgressMessage = ResolveString(470);
             WriterFactoryInterface.m_SaveMessage = ResolveString(518);
             WriterFactoryInterface.m_SaveMessageCaption = ResolveString(592);
