@@ -4,7 +4,7 @@ using System.IO;
 using System.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
-using AssetScanner; using bynDrEPLZejk4jurcj; namespace RevitModelExport
+using AssetScanner; using MaterialModel; namespace RevitModelExport
 {
     internal partial class RevitExportContext : IExportContext
     {
@@ -21,7 +21,7 @@ using AssetScanner; using bynDrEPLZejk4jurcj; namespace RevitModelExport
         Stack<Document> _documentStack = null;
         object _materialName = null;
         object _pathCollector = null;
-        Dictionary<Tuple<Document, ElementId>, AppearanceAsset> _assetCache = null;
+        Dictionary<Tuple<Document, ElementId>, RenderMaterial> _assetCache = null;
         bool _isExporting = false;
 
         object _boundingBox = new VMModelContainer.BoundingBox();
@@ -67,7 +67,7 @@ using AssetScanner; using bynDrEPLZejk4jurcj; namespace RevitModelExport
             _transformStack = new Stack<Transform>();
             _documentStack = new Stack<Document>();
             _label = string.Empty;
-            _assetCache = new Dictionary<Tuple<Document, ElementId>, AppearanceAsset>();
+            _assetCache = new Dictionary<Tuple<Document, ElementId>, RenderMaterial>();
             // Exporting starts enabled so that, with no selection, every element is taken.
             _isExporting = true;
 
@@ -326,32 +326,32 @@ using AssetScanner; using bynDrEPLZejk4jurcj; namespace RevitModelExport
                     // Material ids are only unique within one document, so the cache key pairs the
                     // current (possibly linked) document with the id.
                     var key = new Tuple<Document, ElementId>(_documentStack.Peek(), node.MaterialId);
-                    AppearanceAsset asset;
+                    RenderMaterial asset;
                     if (_assetCache.ContainsKey(key))
                     {
                         _assetCache.TryGetValue(key, out asset);
-                        _materialName = asset.sA741tdXx().Replace(ResourceManager.StringResources.sLeW63PtFK(1928), ResourceManager.StringResources.sLeW63PtFK(1934));
+                        _materialName = asset.Title.Replace(ResourceManager.StringResources.sLeW63PtFK(1928), ResourceManager.StringResources.sLeW63PtFK(1934));
                         _currentMaterial = new VMModelContainer.VMMaterial();
                         (_currentMaterial as VMModelContainer.VMMaterial).Name = _materialName as string;
-                        (_currentMaterial as VMModelContainer.VMMaterial).TexturePath = asset.jaLCobM47k();
+                        (_currentMaterial as VMModelContainer.VMMaterial).TexturePath = asset.Category;
                         // The asset value is read on a 0–255 scale and turned into an alpha where
                         // 1 is opaque. Any nonzero value is then quartered: 102 gives 1 - 0.4 =
                         // 0.6, then 0.15. A value of 0 stays at 1.0.
-                        double transparency = 1.0 - asset.TqPNEhcP4() / 255.0;
-                        if (asset.TqPNEhcP4() > 0.0)
+                        double transparency = 1.0 - asset.Glossiness / 255.0;
+                        if (asset.Glossiness > 0.0)
                         {
                             transparency /= 4.0;
                         }
-                        VMModelContainer.VMColor color = new VMModelContainer.VMColor(asset.KPOYdLxVn().Red / 255.0f,
-                            asset.KPOYdLxVn().Green / 255.0f,
-                            asset.KPOYdLxVn().Blue / 255.0f,
+                        VMModelContainer.VMColor color = new VMModelContainer.VMColor(asset.DisplayColor.Red / 255.0f,
+                            asset.DisplayColor.Green / 255.0f,
+                            asset.DisplayColor.Blue / 255.0f,
                             (float)transparency);
                         (_currentMaterial as VMModelContainer.VMMaterial).DiffuseColor = color;
-                        if (ProductSettings.CommonSettings.getSettings.Texture && !string.IsNullOrEmpty(asset.jaLCobM47k()))
+                        if (ProductSettings.CommonSettings.getSettings.Texture && !string.IsNullOrEmpty(asset.Category))
                         {
-                            (_currentMaterial as VMModelContainer.VMMaterial).TexturePath = asset.jaLCobM47k();
-                            (_currentMaterial as VMModelContainer.VMMaterial).TextureImageArr = asset.V6BCkO3lcB();
-                            (_currentMaterial as VMModelContainer.VMMaterial).TextureImageType = asset.t8ICcfIJa2();
+                            (_currentMaterial as VMModelContainer.VMMaterial).TexturePath = asset.Category;
+                            (_currentMaterial as VMModelContainer.VMMaterial).TextureImageArr = asset.ImageData;
+                            (_currentMaterial as VMModelContainer.VMMaterial).TextureImageType = asset.ImagePath;
                         }
                     }
                     else
@@ -360,40 +360,40 @@ using AssetScanner; using bynDrEPLZejk4jurcj; namespace RevitModelExport
                         // are stored on the asset. Later hits for the same key reuse them without
                         // touching the file again.
                         asset = MyHaX9o7u(key.Item1, key.Item2);
-                        if (ProductSettings.CommonSettings.getSettings.Texture && !string.IsNullOrEmpty(asset.jaLCobM47k()))
+                        if (ProductSettings.CommonSettings.getSettings.Texture && !string.IsNullOrEmpty(asset.Category))
                         {
-                            System.Drawing.Image imgTexture = System.Drawing.Image.FromFile(asset.jaLCobM47k());
+                            System.Drawing.Image imgTexture = System.Drawing.Image.FromFile(asset.Category);
                             // The image is saved in its own raw format, so the bytes keep the
                             // file's original encoding.
-                            asset.FVCCbMusDJ(ImageToBytes(imgTexture));
-                            if (System.IO.Path.GetExtension(asset.jaLCobM47k()).ToLower() == ResourceManager.StringResources.sLeW63PtFK(1894))
+                            asset.ImageData = ImageToBytes(imgTexture);
+                            if (System.IO.Path.GetExtension(asset.Category).ToLower() == ResourceManager.StringResources.sLeW63PtFK(1894))
                             {
-                                asset.l7CCS50kV4(ResourceManager.StringResources.sLeW63PtFK(1906));
+                                asset.ImagePath = ResourceManager.StringResources.sLeW63PtFK(1906);
                             }
                             else
                             {
-                                asset.l7CCS50kV4(ResourceManager.StringResources.sLeW63PtFK(1916));
+                                asset.ImagePath = ResourceManager.StringResources.sLeW63PtFK(1916);
                             }
                         }
                         _assetCache.Add(key, asset);
-                        _materialName = asset.sA741tdXx().Replace(ResourceManager.StringResources.sLeW63PtFK(1928), ResourceManager.StringResources.sLeW63PtFK(1934));
+                        _materialName = asset.Title.Replace(ResourceManager.StringResources.sLeW63PtFK(1928), ResourceManager.StringResources.sLeW63PtFK(1934));
                         _currentMaterial = new VMModelContainer.VMMaterial();
                         (_currentMaterial as VMModelContainer.VMMaterial).Name = _materialName as string;
-                        double transparency = 1.0 - asset.TqPNEhcP4() / 255.0;
-                        if (asset.TqPNEhcP4() > 0.0)
+                        double transparency = 1.0 - asset.Glossiness / 255.0;
+                        if (asset.Glossiness > 0.0)
                         {
                             transparency /= 4.0;
                         }
-                        VMModelContainer.VMColor color = new VMModelContainer.VMColor(asset.KPOYdLxVn().Red / 255.0f,
-                            asset.KPOYdLxVn().Green / 255.0f,
-                            asset.KPOYdLxVn().Blue / 255.0f,
+                        VMModelContainer.VMColor color = new VMModelContainer.VMColor(asset.DisplayColor.Red / 255.0f,
+                            asset.DisplayColor.Green / 255.0f,
+                            asset.DisplayColor.Blue / 255.0f,
                             (float)transparency);
                         (_currentMaterial as VMModelContainer.VMMaterial).DiffuseColor = color;
-                        if (ProductSettings.CommonSettings.getSettings.Texture && !string.IsNullOrEmpty(asset.jaLCobM47k()))
+                        if (ProductSettings.CommonSettings.getSettings.Texture && !string.IsNullOrEmpty(asset.Category))
                         {
-                            (_currentMaterial as VMModelContainer.VMMaterial).TexturePath = asset.jaLCobM47k();
-                            (_currentMaterial as VMModelContainer.VMMaterial).TextureImageArr = asset.V6BCkO3lcB();
-                            (_currentMaterial as VMModelContainer.VMMaterial).TextureImageType = asset.t8ICcfIJa2();
+                            (_currentMaterial as VMModelContainer.VMMaterial).TexturePath = asset.Category;
+                            (_currentMaterial as VMModelContainer.VMMaterial).TextureImageArr = asset.ImageData;
+                            (_currentMaterial as VMModelContainer.VMMaterial).TextureImageType = asset.ImagePath;
                         }
                     }
                 }
@@ -460,17 +460,17 @@ using AssetScanner; using bynDrEPLZejk4jurcj; namespace RevitModelExport
                         {
                             if (node.DistributionOfNormals == Autodesk.Revit.DB.DistributionOfNormals.AtEachPoint)
                             {
-                                // Each facet gets three identical copies of its face normal, one
-                                // per corner, so the normal count matches the three indices per
-                                // facet.
                                 AddPerVertexNormals(node, ref xf, accuracy);
                             }
                             else if (node.DistributionOfNormals ==
-                                Autodesk.Revit.DB.DistributionOfNormals.OnePerFace)
+                                Autodesk.Revit.DB.DistributionOfNormals.OnEachFacet)
                             {
+                                // Each facet gets three identical copies of its face normal, one
+                                // per corner, so the normal count matches the three indices per
+                                // facet.
                                 AddPerFaceNormals(node, ref xf, accuracy);
                             }
-                            else if (node.DistributionOfNormals == Autodesk.Revit.DB.DistributionOfNormals.OnEachFacet)
+                            else if (node.DistributionOfNormals == Autodesk.Revit.DB.DistributionOfNormals.OnePerFace)
                             {
                                 // Normal 0 is repeated once per point, so the normal list stays
                                 // the same length as the vertex list.

@@ -1,11 +1,11 @@
+using System;
 using System.IO;
-using System.IO.IsolatedStorage;
 
 namespace VMCommon
 {
     /// <summary>
-    /// The stored licence and trial of the current user, in the user's isolated storage. A read of
-    /// something never stored gives null.
+    /// The stored licence and trial of the current user, in the user's application data, the same
+    /// for every add-in and every copy of it. A read of something never stored gives null.
     /// </summary>
     public class LicenseStorage
     {
@@ -35,34 +35,27 @@ namespace VMCommon
 
         private static string Read(string name)
         {
-            using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForAssembly())
-            {
-                if (!store.FileExists(name))
-                {
-                    return null;
-                }
-                using (StreamReader reader = new StreamReader(store.OpenFile(name, FileMode.Open, FileAccess.Read)))
-                {
-                    return reader.ReadToEnd();
-                }
-            }
+            string path = Path.Combine(Folder, name);
+            return File.Exists(path) ? File.ReadAllText(path) : null;
         }
 
         private static bool Write(string name, string data)
         {
             try
             {
-                using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForAssembly())
-                using (StreamWriter writer = new StreamWriter(store.OpenFile(name, FileMode.Create, FileAccess.Write)))
-                {
-                    writer.Write(data);
-                }
+                Directory.CreateDirectory(Folder);
+                File.WriteAllText(Path.Combine(Folder, name), data);
                 return true;
             }
             catch (IOException)
             {
                 return false;
             }
+        }
+
+        private static string Folder
+        {
+            get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "VMCommon"); }
         }
     }
 }

@@ -356,11 +356,11 @@ namespace AssetScanner
         }
         internal static void AppendEntry(object appearance, object value)
         {
-            ((bynDrEPLZejk4jurcj.AppearanceAsset)appearance).cqtCBxIJfs((string)value);
+            ((MaterialModel.RenderMaterial)appearance).Category = (string)value;
         }
         internal static object ReadEntry(object appearance)
         {
-            return ((bynDrEPLZejk4jurcj.AppearanceAsset)appearance).jaLCobM47k();
+            return ((MaterialModel.RenderMaterial)appearance).Category;
         }
         internal static object GetFileName(object path)
         {
@@ -372,7 +372,7 @@ namespace AssetScanner
         }
         internal static void RemoveEntry(object appearance, object value)
         {
-            ((bynDrEPLZejk4jurcj.AppearanceAsset)appearance).JILCGddXFh((string)value);
+            ((MaterialModel.RenderMaterial)appearance).DiffuseMapPath = (string)value;
         }
         internal static Autodesk.Revit.Utility.AssetPropertyType GetPropertyType(object property)
         {

@@ -26,13 +26,13 @@ namespace ViewExport
         {
             // Both licence calls must pass; otherwise the licence message is shown and the command
             // fails.
-            if (VWChecker.VWLicense.License().checkProductLicense() && VWChecker.VWLicense.License().clo())
+            if (VWChecker.VWLicense.License(ProductInfocs.AppliactionName.Revit.ToString(), ProductInfocs.ProductName.OBJ_Converter.ToString()).checkProductLicense() && VWChecker.VWLicense.License().clo())
             {
                 Document document = commandData.Application.ActiveUIDocument.Document;
 
                 if (document == null)
                 {
-                    MessageBox.Show(ResourceStrings.GetString(154));
+                    MessageBox.Show(ResourceManager.StringResources.sLeW63PtFK(154));
                     return Result.Failed;
                 }
 
@@ -67,8 +67,8 @@ namespace ViewExport
 
                 // The two units matched here keep the factor at 1; any other unit takes the
                 // converter's length factor.
-                if (ProductSettings.CommonSettings.getSettings.Unit != ResourceStrings.GetString(310) &&
-                    ProductSettings.CommonSettings.getSettings.Unit != ResourceStrings.GetString(338))
+                if (ProductSettings.CommonSettings.getSettings.Unit != ResourceManager.StringResources.sLeW63PtFK(310) &&
+                    ProductSettings.CommonSettings.getSettings.Unit != ResourceManager.StringResources.sLeW63PtFK(338))
                 {
                     UnitConverter unitConverter = new UnitConverter();
                     m_TotalProgression = unitConverter.ConvertLength();
@@ -81,7 +81,7 @@ namespace ViewExport
                 {
                     // First throws when no view has this name; the empty catch turns that into
                     // null so the active view is tried next.
-                    view3D = views.First(view => view.Name == ResourceStrings.GetString(2714));
+                    view3D = views.First(view => view.Name == ResourceManager.StringResources.sLeW63PtFK(2714));
                 }
                 catch (Exception) { }
 
@@ -117,22 +117,22 @@ namespace ViewExport
                 // argument.
                 RevTree tree = exportContext.GetRevTree(ref sbb);
 
-                ObjExporter objExporter = new ObjExporter();
+                ModelExport.ModelFileExporter objExporter = new ModelExport.ModelFileExporter();
                 WriterFactoryInterface writerFactory = new CommonOBJWriterFactory();
                 // The OBJ path comes from the save dialog; the source project path is passed along
                 // with it.
                 writerFactory.FilePath = m_Dialog.FileName;
-                writerFactory.OutputType = CommonFiles.ProductInfocs.ProductName.NORTADEX;
-                writerFactory.m_ProgressMessage = ResourceStrings.GetString(470);
-                writerFactory.m_SaveMessage = ResourceStrings.GetString(518);
-                writerFactory.m_SaveMessageCaption = ResourceStrings.GetString(592);
-                objExporter.Export(tree, exportContext.Materials(), writerFactory, null, writerFactory.FilePath, document.PathName);
+                writerFactory.OutputType = CommonFiles.ProductInfocs.ProductName.OBJ_Converter;
+                writerFactory.m_ProgressMessage = ResourceManager.StringResources.sLeW63PtFK(470);
+                writerFactory.m_SaveMessage = ResourceManager.StringResources.sLeW63PtFK(518);
+                writerFactory.m_SaveMessageCaption = ResourceManager.StringResources.sLeW63PtFK(592);
+                objExporter.WriteModel(tree, exportContext.Materials, writerFactory, null, writerFactory.FilePath, document.PathName);
 
-                MessageBox.Show(ResourceStrings.GetString(636), ResourceStrings.GetString(592));
+                MessageBox.Show(ResourceManager.StringResources.sLeW63PtFK(636), ResourceManager.StringResources.sLeW63PtFK(592));
             }
             else
             {
-                MessageBox.Show(ProductName.NORTADEX_11001b_CMD_OBJ_LICENSE_INFO, ResourceStrings.GetString(124));
+                MessageBox.Show(ProductName.NORTADEX_11001b_CMD_OBJ_LICENSE_INFO, ResourceManager.StringResources.sLeW63PtFK(124));
                 return Result.Failed;
             }
 
