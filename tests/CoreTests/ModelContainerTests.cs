@@ -141,6 +141,19 @@ namespace CoreTests
             Assert.False(ZenroVexFunctions.LineIntersectBox(low, high, new Point3D(-1, 5, 1), new Point3D(1, 9, 1), ref hit));
         }
 
+        static DialogResult ChangeSettingsAndPress(string button)
+        {
+            using (ProductSettingsDialog dialog = new ProductSettingsDialog())
+            {
+                dialog.Show();
+                ((ComboBox)dialog.Controls.Find("Unit", true)[0]).Text = "Meters";
+                ((NumericUpDown)dialog.Controls.Find("Accuracy", true)[0]).Value = 2;
+                ((CheckBox)dialog.Controls.Find("Normals", true)[0]).Checked = true;
+                ((Button)dialog.Controls.Find(button, true)[0]).PerformClick();
+                return dialog.DialogResult;
+            }
+        }
+
         [Fact]
         public void SettingsDialogWritesOnOkAndLeavesOnCancel()
         {
@@ -149,29 +162,14 @@ namespace CoreTests
             int accuracy = settings.Accuracy;
             try
             {
-                using (ProductSettingsDialog dialog = new ProductSettingsDialog())
-                {
-                    dialog.Show();
-                    ((ComboBox)dialog.Controls.Find("Unit", true)[0]).Text = "Meters";
-                    ((NumericUpDown)dialog.Controls.Find("Accuracy", true)[0]).Value = 2;
-                    ((CheckBox)dialog.Controls.Find("Normals", true)[0]).Checked = true;
-                    ((Button)dialog.Controls.Find("Cancel", true)[0]).PerformClick();
-                    Assert.Equal(DialogResult.Cancel, dialog.DialogResult);
-                    Assert.Equal(unit, settings.Unit);
-                    Assert.False(settings.Normals);
-                }
-                using (ProductSettingsDialog dialog = new ProductSettingsDialog())
-                {
-                    dialog.Show();
-                    ((ComboBox)dialog.Controls.Find("Unit", true)[0]).Text = "Meters";
-                    ((NumericUpDown)dialog.Controls.Find("Accuracy", true)[0]).Value = 2;
-                    ((CheckBox)dialog.Controls.Find("Normals", true)[0]).Checked = true;
-                    ((Button)dialog.Controls.Find("OK", true)[0]).PerformClick();
-                    Assert.Equal(DialogResult.OK, dialog.DialogResult);
-                    Assert.Equal("Meters", settings.Unit);
-                    Assert.Equal(2, settings.Accuracy);
-                    Assert.True(settings.Normals);
-                }
+                Assert.Equal(DialogResult.Cancel, ChangeSettingsAndPress("Cancel"));
+                Assert.Equal(unit, settings.Unit);
+                Assert.False(settings.Normals);
+
+                Assert.Equal(DialogResult.OK, ChangeSettingsAndPress("OK"));
+                Assert.Equal("Meters", settings.Unit);
+                Assert.Equal(2, settings.Accuracy);
+                Assert.True(settings.Normals);
             }
             finally
             {
