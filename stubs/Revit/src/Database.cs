@@ -33,11 +33,6 @@ namespace Autodesk.Revit.DB
             return IntegerValue;
         }
 
-        public override string ToString()
-        {
-            return IntegerValue.ToString();
-        }
-
         public static bool operator ==(ElementId first, ElementId second)
         {
             return ReferenceEquals(first, null) ? ReferenceEquals(second, null) : first.Equals(second);
