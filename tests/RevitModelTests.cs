@@ -21,7 +21,7 @@ namespace RevitTests
     public abstract class RevitModelTests : IDisposable
     {
         protected const string Model = @"
-material 10 ""Concrete"" 128 128 128 0 20
+material 10 ""Concrete"" 128 128 128 30 20
 material 11 ""Glass"" 100 150 200 50 64 ""glass.png""
 view 1 ""{3D}"" active
 view 2 ""Template"" template
@@ -54,6 +54,7 @@ element 200 ""Table"" ""Furniture""
   normal 0 0 1
 element 300 ""Tree"" ""Planting""
   rpc
+  instance 1 0 0
   mesh 10 OnEachFacet
   point 2 2 0
   point 3 2 0
@@ -120,14 +121,15 @@ element 100 ""Roof"" ""Roofs""
             Assert.Equal(new[] { "g Wall A", "g Table", "g Tree", "g Annex" }, obj.Where(l => l.StartsWith("g ")));
             Assert.Equal(new[] { "v 0 0 0", "v 1 0 0", "v 0 0 -1" }, Group(obj, "Wall A"));
             Assert.Equal(new[] { "v 5 1 -5", "v 6 1 -5", "v 6 1 -6", "v 5 1 -6" }, Group(obj, "Table"));
-            Assert.Equal(new[] { "v 2 0 -2", "v 3 0 -2", "v 2 4 -2" }, Group(obj, "Tree"));
+            Assert.Equal(new[] { "v 3 0 -2", "v 4 0 -2", "v 3 4 -2" }, Group(obj, "Tree"));
+            Assert.Equal(Group(obj, "Wall A", "usemtl"), Group(obj, "Tree", "usemtl"));
             Assert.Equal(new[] { "v 20 3 0", "v 24 3 0", "v 24 3 -4", "v 20 3 -4" }, Group(obj, "Annex"));
 
             string[] mtl = File.ReadAllLines(Path.Combine(folder, "house.mtl"));
             Assert.Equal(3, mtl.Count(l => l.StartsWith("newmtl")));
-            float glass = (float)((1 - 50 / 255d) / 4);
+            float concrete = (float)((1 - 30 / 255d) / 4), glass = (float)((1 - 50 / 255d) / 4);
             Assert.Equal(new[] { "Kd 0.5019608 0.5019608 0.5019608", "Kd 0.3921569 0.5882353 0.7843137", "Kd 0.3529412 0.1176471 0.1176471" }, mtl.Where(l => l.StartsWith("Kd")));
-            Assert.Equal(new[] { "d 1", "d " + glass.ToString(CultureInfo.InvariantCulture), "d 1" }, mtl.Where(l => l.StartsWith("d ")));
+            Assert.Equal(new[] { "d " + concrete.ToString(CultureInfo.InvariantCulture), "d " + glass.ToString(CultureInfo.InvariantCulture), "d 1" }, mtl.Where(l => l.StartsWith("d ")));
         }
 
         [Fact]

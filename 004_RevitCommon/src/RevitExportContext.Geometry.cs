@@ -33,8 +33,9 @@ namespace RevitModelExport
         }
 
         /// <summary>
-        /// Adds the meshes of a geometry element to the current part, one face each, as OnPolymesh
-        /// does: instances through their symbol geometry, solids through their triangulated faces.
+        /// Adds the meshes of a geometry element to the current part, one face each with the
+        /// material OnMaterial gives, as OnPolymesh does: instances through their symbol geometry,
+        /// solids through their triangulated faces.
         /// </summary>
         void JkDwby3Ut(GeometryElement geometry)
         {
@@ -81,9 +82,7 @@ namespace RevitModelExport
 
             if (mesh.MaterialElementId != ElementId.InvalidElementId)
             {
-                RenderMaterial asset = MyHaX9o7u(_documentStack.Peek(), mesh.MaterialElementId);
-                face.faceMaterial.Name = asset.Title;
-                face.faceMaterial.DiffuseColor = new VMModelContainer.VMColor(asset.DisplayColor.Red / 255.0f, asset.DisplayColor.Green / 255.0f, asset.DisplayColor.Blue / 255.0f, 1.0f);
+                face.faceMaterial = CreateFaceMaterial(new System.Tuple<Document, ElementId>(_documentStack.Peek(), mesh.MaterialElementId));
             }
             else
             {

@@ -325,80 +325,89 @@ using AssetScanner; using MaterialModel; namespace RevitModelExport
                 {
                     // Material ids are only unique within one document, so the cache key pairs the
                     // current (possibly linked) document with the id.
-                    var key = new Tuple<Document, ElementId>(_documentStack.Peek(), node.MaterialId);
-                    RenderMaterial asset;
-                    if (_assetCache.ContainsKey(key))
-                    {
-                        _assetCache.TryGetValue(key, out asset);
-                        _materialName = asset.Title.Replace(ResourceManager.StringResources.sLeW63PtFK(1928), ResourceManager.StringResources.sLeW63PtFK(1934));
-                        _currentMaterial = new VMModelContainer.VMMaterial();
-                        (_currentMaterial as VMModelContainer.VMMaterial).Name = _materialName as string;
-                        (_currentMaterial as VMModelContainer.VMMaterial).TexturePath = asset.Category;
-                        // The asset value is read on a 0–255 scale and turned into an alpha where
-                        // 1 is opaque. Any nonzero value is then quartered: 102 gives 1 - 0.4 =
-                        // 0.6, then 0.15. A value of 0 stays at 1.0.
-                        double transparency = 1.0 - asset.Glossiness / 255.0;
-                        if (asset.Glossiness > 0.0)
-                        {
-                            transparency /= 4.0;
-                        }
-                        VMModelContainer.VMColor color = new VMModelContainer.VMColor(asset.DisplayColor.Red / 255.0f,
-                            asset.DisplayColor.Green / 255.0f,
-                            asset.DisplayColor.Blue / 255.0f,
-                            (float)transparency);
-                        (_currentMaterial as VMModelContainer.VMMaterial).DiffuseColor = color;
-                        if (ProductSettings.CommonSettings.getSettings.Texture && !string.IsNullOrEmpty(asset.Category))
-                        {
-                            (_currentMaterial as VMModelContainer.VMMaterial).TexturePath = asset.Category;
-                            (_currentMaterial as VMModelContainer.VMMaterial).TextureImageArr = asset.ImageData;
-                            (_currentMaterial as VMModelContainer.VMMaterial).TextureImageType = asset.ImagePath;
-                        }
-                    }
-                    else
-                    {
-                        // On a cache miss, the texture file is loaded once and its bytes and type
-                        // are stored on the asset. Later hits for the same key reuse them without
-                        // touching the file again.
-                        asset = MyHaX9o7u(key.Item1, key.Item2);
-                        if (ProductSettings.CommonSettings.getSettings.Texture && !string.IsNullOrEmpty(asset.Category))
-                        {
-                            System.Drawing.Image imgTexture = System.Drawing.Image.FromFile(asset.Category);
-                            // The image is saved in its own raw format, so the bytes keep the
-                            // file's original encoding.
-                            asset.ImageData = ImageToBytes(imgTexture);
-                            if (System.IO.Path.GetExtension(asset.Category).ToLower() == ResourceManager.StringResources.sLeW63PtFK(1894))
-                            {
-                                asset.ImagePath = ResourceManager.StringResources.sLeW63PtFK(1906);
-                            }
-                            else
-                            {
-                                asset.ImagePath = ResourceManager.StringResources.sLeW63PtFK(1916);
-                            }
-                        }
-                        _assetCache.Add(key, asset);
-                        _materialName = asset.Title.Replace(ResourceManager.StringResources.sLeW63PtFK(1928), ResourceManager.StringResources.sLeW63PtFK(1934));
-                        _currentMaterial = new VMModelContainer.VMMaterial();
-                        (_currentMaterial as VMModelContainer.VMMaterial).Name = _materialName as string;
-                        double transparency = 1.0 - asset.Glossiness / 255.0;
-                        if (asset.Glossiness > 0.0)
-                        {
-                            transparency /= 4.0;
-                        }
-                        VMModelContainer.VMColor color = new VMModelContainer.VMColor(asset.DisplayColor.Red / 255.0f,
-                            asset.DisplayColor.Green / 255.0f,
-                            asset.DisplayColor.Blue / 255.0f,
-                            (float)transparency);
-                        (_currentMaterial as VMModelContainer.VMMaterial).DiffuseColor = color;
-                        if (ProductSettings.CommonSettings.getSettings.Texture && !string.IsNullOrEmpty(asset.Category))
-                        {
-                            (_currentMaterial as VMModelContainer.VMMaterial).TexturePath = asset.Category;
-                            (_currentMaterial as VMModelContainer.VMMaterial).TextureImageArr = asset.ImageData;
-                            (_currentMaterial as VMModelContainer.VMMaterial).TextureImageType = asset.ImagePath;
-                        }
-                    }
+                    _currentMaterial = CreateFaceMaterial(new Tuple<Document, ElementId>(_documentStack.Peek(), node.MaterialId));
                 }
             }
             catch { }
+        }
+
+        /// <summary>
+        /// The face material of a material id in a document, its render material cached by both.
+        /// </summary>
+        VMModelContainer.VMMaterial CreateFaceMaterial(Tuple<Document, ElementId> key)
+        {
+            RenderMaterial asset;
+            VMModelContainer.VMMaterial material;
+            if (_assetCache.ContainsKey(key))
+            {
+                _assetCache.TryGetValue(key, out asset);
+                _materialName = asset.Title.Replace(ResourceManager.StringResources.sLeW63PtFK(1928), ResourceManager.StringResources.sLeW63PtFK(1934));
+                material = new VMModelContainer.VMMaterial();
+                material.Name = _materialName as string;
+                material.TexturePath = asset.Category;
+                // The asset value is read on a 0–255 scale and turned into an alpha where
+                // 1 is opaque. Any nonzero value is then quartered: 102 gives 1 - 0.4 =
+                // 0.6, then 0.15. A value of 0 stays at 1.0.
+                double transparency = 1.0 - asset.Glossiness / 255.0;
+                if (asset.Glossiness > 0.0)
+                {
+                    transparency /= 4.0;
+                }
+                VMModelContainer.VMColor color = new VMModelContainer.VMColor(asset.DisplayColor.Red / 255.0f,
+                    asset.DisplayColor.Green / 255.0f,
+                    asset.DisplayColor.Blue / 255.0f,
+                    (float)transparency);
+                material.DiffuseColor = color;
+                if (ProductSettings.CommonSettings.getSettings.Texture && !string.IsNullOrEmpty(asset.Category))
+                {
+                    material.TexturePath = asset.Category;
+                    material.TextureImageArr = asset.ImageData;
+                    material.TextureImageType = asset.ImagePath;
+                }
+            }
+            else
+            {
+                // On a cache miss, the texture file is loaded once and its bytes and type
+                // are stored on the asset. Later hits for the same key reuse them without
+                // touching the file again.
+                asset = MyHaX9o7u(key.Item1, key.Item2);
+                if (ProductSettings.CommonSettings.getSettings.Texture && !string.IsNullOrEmpty(asset.Category))
+                {
+                    System.Drawing.Image imgTexture = System.Drawing.Image.FromFile(asset.Category);
+                    // The image is saved in its own raw format, so the bytes keep the
+                    // file's original encoding.
+                    asset.ImageData = ImageToBytes(imgTexture);
+                    if (System.IO.Path.GetExtension(asset.Category).ToLower() == ResourceManager.StringResources.sLeW63PtFK(1894))
+                    {
+                        asset.ImagePath = ResourceManager.StringResources.sLeW63PtFK(1906);
+                    }
+                    else
+                    {
+                        asset.ImagePath = ResourceManager.StringResources.sLeW63PtFK(1916);
+                    }
+                }
+                _assetCache.Add(key, asset);
+                _materialName = asset.Title.Replace(ResourceManager.StringResources.sLeW63PtFK(1928), ResourceManager.StringResources.sLeW63PtFK(1934));
+                material = new VMModelContainer.VMMaterial();
+                material.Name = _materialName as string;
+                double transparency = 1.0 - asset.Glossiness / 255.0;
+                if (asset.Glossiness > 0.0)
+                {
+                    transparency /= 4.0;
+                }
+                VMModelContainer.VMColor color = new VMModelContainer.VMColor(asset.DisplayColor.Red / 255.0f,
+                    asset.DisplayColor.Green / 255.0f,
+                    asset.DisplayColor.Blue / 255.0f,
+                    (float)transparency);
+                material.DiffuseColor = color;
+                if (ProductSettings.CommonSettings.getSettings.Texture && !string.IsNullOrEmpty(asset.Category))
+                {
+                    material.TexturePath = asset.Category;
+                    material.TextureImageArr = asset.ImageData;
+                    material.TextureImageType = asset.ImagePath;
+                }
+            }
+            return material;
         }
         #endregion
 

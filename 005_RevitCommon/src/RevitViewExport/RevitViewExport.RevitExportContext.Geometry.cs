@@ -1,3 +1,4 @@
+using System;
 using System.Collections;
 using System.Windows.Media.Media3D;
 using Autodesk.Revit.DB;
@@ -40,8 +41,9 @@ namespace RevitViewExport
         }
 
         /// <summary>
-        /// Adds the meshes of a geometry element to the current part, one face each, as OnPolymesh
-        /// does: instances through their symbol geometry, solids through their triangulated faces.
+        /// Adds the meshes of a geometry element to the current part, one face each with the
+        /// material OnMaterial gives, as OnPolymesh does: instances through their symbol geometry,
+        /// solids through their triangulated faces.
         /// </summary>
         private void CollectGeometry(GeometryElement a)
         {
@@ -89,9 +91,7 @@ namespace RevitViewExport
 
             if (AreElementIdsDifferent(GetMeshMaterialId(a), GetInvalidElementId()))
             {
-                RenderMaterial r = CreateRenderMaterial(documentStack.Peek(), (ElementId)GetMeshMaterialId(a));
-                SetMaterialName(o.faceMaterial, GetTextureName(r));
-                SetDiffuseColor(o.faceMaterial, new VMColor(GetRed(GetColor(r)) / 255f, GetGreen(GetColor(r)) / 255f, GetBlue(GetColor(r)) / 255f, 1f));
+                o.faceMaterial = CreateFaceMaterial(new Tuple<Document, ElementId>(documentStack.Peek(), (ElementId)GetMeshMaterialId(a)));
             }
             else
             {

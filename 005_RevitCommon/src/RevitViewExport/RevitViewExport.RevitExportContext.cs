@@ -368,91 +368,99 @@ namespace RevitViewExport
         }
 
         /// <summary>
-        /// Builds the current material for the meshes that follow. Render materials are cached per
-        /// document and material id, because the same id can mean different materials in a host and
-        /// in a link. Texture bytes are read from disk only the first time a material is seen.
+        /// Builds the current material for the meshes that follow.
         /// </summary>
         public void OnMaterial(MaterialNode a)
         {
-            Tuple<Document, ElementId> item;
+            try
+            {
+                if (isElementActive)
+                {
+                    currentMaterial = CreateFaceMaterial(new Tuple<Document, ElementId>(documentStack.Peek(), (ElementId)GetMaterialId(a)));
+                }
+            }
+            catch
+            {
+            }
+        }
+
+        /// <summary>
+        /// The face material of a material id in a document. Render materials are cached per
+        /// document and material id, because the same id can mean different materials in a host and
+        /// in a link. Texture bytes are read from disk only the first time a material is seen.
+        /// </summary>
+        private VMMaterial CreateFaceMaterial(Tuple<Document, ElementId> item)
+        {
             Document materialDocument;
             ElementId materialId;
             RenderMaterial renderMaterial = null;
             bool isCached;
             double alpha;
             Image image;
+            VMMaterial material;
 
-            try
+            isCached = materialCache.ContainsKey(item);
+
+            if (isCached)
             {
-                if (isElementActive)
-                {
-                    item = new Tuple<Document, ElementId>(documentStack.Peek(), (ElementId)GetMaterialId(a));
-                    isCached = materialCache.ContainsKey(item);
+                materialCache.TryGetValue(item, out renderMaterial);
+            }
+            else
+            {
+                materialDocument = item.Item1;
+                materialId = item.Item2;
+                renderMaterial = CreateRenderMaterial(materialDocument, materialId);
 
-                    if (isCached)
+                if (ShouldExportTextures(GetCommonSettings()) && !IsNullOrEmptyString(GetMaterialTexturePath(renderMaterial)))
+                {
+                    image = (Image)LoadImageFromFile(GetMaterialTexturePath(renderMaterial));
+                    SetImageBytes(renderMaterial, ImageToBytes(image));
+
+                    // The texture's file extension, compared in lower case, picks which of
+                    // two type strings is stored with the image.
+                    if (AreStringsEqual(ToLowerCase(GetFileExtension(GetMaterialTexturePath(renderMaterial))), GetLocalizedString(1894)))
                     {
-                        materialCache.TryGetValue(item, out renderMaterial);
+                        SetTextureName(renderMaterial, GetLocalizedString(1906));
                     }
                     else
                     {
-                        materialDocument = item.Item1;
-                        materialId = item.Item2;
-                        renderMaterial = CreateRenderMaterial(materialDocument, materialId);
-
-                        if (ShouldExportTextures(GetCommonSettings()) && !IsNullOrEmptyString(GetMaterialTexturePath(renderMaterial)))
-                        {
-                            image = (Image)LoadImageFromFile(GetMaterialTexturePath(renderMaterial));
-                            SetImageBytes(renderMaterial, ImageToBytes(image));
-
-                            // The texture's file extension, compared in lower case, picks which of
-                            // two type strings is stored with the image.
-                            if (AreStringsEqual(ToLowerCase(GetFileExtension(GetMaterialTexturePath(renderMaterial))), GetLocalizedString(1894)))
-                            {
-                                SetTextureName(renderMaterial, GetLocalizedString(1906));
-                            }
-                            else
-                            {
-                                SetTextureName(renderMaterial, GetLocalizedString(1916));
-                            }
-                        }
-
-                        materialCache.Add(item, renderMaterial);
-                    }
-
-                    materialName = ReplaceText(GetTextureName(renderMaterial), GetLocalizedString(1928), GetLocalizedString(1934));
-                    currentMaterial = new VMMaterial();
-                    SetMaterialName(currentMaterial, materialName);
-
-                    // A cached material sets its texture path here even when texture export is
-                    // off; a new material only gets one in the block further down.
-                    if (isCached)
-                    {
-                        SetTexturePath(currentMaterial, GetMaterialTexturePath(renderMaterial));
-                    }
-
-                    // The stored value is treated as transparency on a 0 to 255 scale: 0 gives
-                    // alpha 1, and 128 gives about 0.498, which is then quartered to about 0.125,
-                    // so any nonzero transparency makes the surface much more see-through than a
-                    // plain linear map would.
-                    alpha = 1d - GetTransparency(renderMaterial) / 255d;
-                    if (GetTransparency(renderMaterial) > 0d)
-                    {
-                        alpha /= 4d;
-                    }
-
-                    SetDiffuseColor(currentMaterial, new VMColor(GetRed(GetColor(renderMaterial)) / 255f, GetGreen(GetColor(renderMaterial)) / 255f, GetBlue(GetColor(renderMaterial)) / 255f, (float)alpha));
-
-                    if (ShouldExportTextures(GetCommonSettings()) && !IsNullOrEmptyString(GetMaterialTexturePath(renderMaterial)))
-                    {
-                        SetTexturePath(currentMaterial, GetMaterialTexturePath(renderMaterial));
-                        SetTextureImageData(currentMaterial, GetImageData(renderMaterial));
-                        SetTextureImageType(currentMaterial, GetImageType(renderMaterial));
+                        SetTextureName(renderMaterial, GetLocalizedString(1916));
                     }
                 }
+
+                materialCache.Add(item, renderMaterial);
             }
-            catch
+
+            materialName = ReplaceText(GetTextureName(renderMaterial), GetLocalizedString(1928), GetLocalizedString(1934));
+            material = new VMMaterial();
+            SetMaterialName(material, materialName);
+
+            // A cached material sets its texture path here even when texture export is
+            // off; a new material only gets one in the block further down.
+            if (isCached)
             {
+                SetTexturePath(material, GetMaterialTexturePath(renderMaterial));
             }
+
+            // The stored value is treated as transparency on a 0 to 255 scale: 0 gives
+            // alpha 1, and 128 gives about 0.498, which is then quartered to about 0.125,
+            // so any nonzero transparency makes the surface much more see-through than a
+            // plain linear map would.
+            alpha = 1d - GetTransparency(renderMaterial) / 255d;
+            if (GetTransparency(renderMaterial) > 0d)
+            {
+                alpha /= 4d;
+            }
+
+            SetDiffuseColor(material, new VMColor(GetRed(GetColor(renderMaterial)) / 255f, GetGreen(GetColor(renderMaterial)) / 255f, GetBlue(GetColor(renderMaterial)) / 255f, (float)alpha));
+
+            if (ShouldExportTextures(GetCommonSettings()) && !IsNullOrEmptyString(GetMaterialTexturePath(renderMaterial)))
+            {
+                SetTexturePath(material, GetMaterialTexturePath(renderMaterial));
+                SetTextureImageData(material, GetImageData(renderMaterial));
+                SetTextureImageType(material, GetImageType(renderMaterial));
+            }
+            return material;
         }
 
         /// <summary>

@@ -195,8 +195,8 @@ namespace Autodesk.Revit.DB
         public bool IncludeGeometricObjects { get; set; }
 
         /// <summary>
-        /// Start, the view, each element of the document (its link, instance, materials and
-        /// meshes, or its RPC node), the end of the view, Finish.
+        /// Start, the view, each element of the document (its link, instance, and in it the
+        /// materials and meshes or the RPC node), the end of the view, Finish.
         /// </summary>
         public void Export(View3D view)
         {
@@ -230,21 +230,23 @@ namespace Autodesk.Revit.DB
                 }
                 context.OnLinkEnd(link);
             }
-            if (element.IsRpc)
-            {
-                context.OnRPC(new RPCNode());
-                return;
-            }
             InstanceNode instance = element.InstanceTransform == null ? null : new InstanceNode(element.InstanceTransform);
             if (instance != null && context.OnInstanceBegin(instance) != RenderNodeAction.Proceed)
             {
                 context.OnInstanceEnd(instance);
                 return;
             }
-            foreach (MeshData mesh in element.Meshes)
+            if (element.IsRpc)
             {
-                context.OnMaterial(new MaterialNode(mesh.MaterialId));
-                context.OnPolymesh(new PolymeshTopology(mesh));
+                context.OnRPC(new RPCNode());
+            }
+            else
+            {
+                foreach (MeshData mesh in element.Meshes)
+                {
+                    context.OnMaterial(new MaterialNode(mesh.MaterialId));
+                    context.OnPolymesh(new PolymeshTopology(mesh));
+                }
             }
             if (instance != null)
             {
