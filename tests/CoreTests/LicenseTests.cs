@@ -22,8 +22,16 @@ namespace CoreTests
         }
 
         [Fact]
-        public void FirstUseStartsATrialThatExpires()
+        public void FirstUseStartsATrialThatExpiresAndNeedsItsStore()
         {
+            // A file where the store's folder should be: the trial cannot be kept, so none starts.
+            string home = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+            string blocked = Directory.CreateDirectory(home + "-blocked").FullName;
+            File.WriteAllText(Path.Combine(blocked, "VMCommon"), "");
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", blocked);
+            Assert.False(license.IsLicense());
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", home);
+
             Assert.Null(new LicenseStorage().bli5HqZfo(trialKey));
             Assert.True(license.IsLicense());
             Assert.Equal(VWLicense.licenseType.Trial, license.LicenseType);

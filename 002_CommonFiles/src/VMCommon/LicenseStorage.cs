@@ -27,10 +27,10 @@ namespace VMCommon
             return Read("trial_" + key);
         }
 
-        /// <summary>Stores the trial under a key.</summary>
+        /// <summary>Stores the trial under a key; a store that fails throws, so no trial starts.</summary>
         public void zQj2rNExe(string key, string value)
         {
-            Write("trial_" + key, value);
+            Store("trial_" + key, value);
         }
 
         private static string Read(string name)
@@ -43,14 +43,19 @@ namespace VMCommon
         {
             try
             {
-                Directory.CreateDirectory(Folder);
-                File.WriteAllText(Path.Combine(Folder, name), data);
+                Store(name, data);
                 return true;
             }
             catch (IOException)
             {
                 return false;
             }
+        }
+
+        private static void Store(string name, string data)
+        {
+            Directory.CreateDirectory(Folder);
+            File.WriteAllText(Path.Combine(Folder, name), data);
         }
 
         private static string Folder
