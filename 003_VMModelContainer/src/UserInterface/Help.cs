@@ -1,11 +1,9 @@
 using System.Windows.Forms;
-using ProductSettings;
 
 namespace UserInterface
 {
     /// <summary>
-    /// How to use the commands, with a close button. With offerSetting the window also offers
-    /// the one setting about these instructions, written back when it closes.
+    /// How to use the commands, with a close button.
     /// </summary>
     public class Help : Form
     {
@@ -26,12 +24,6 @@ namespace UserInterface
                        "4. Choose the name of the OBJ file. The material library (.mtl) and, when asked, " +
                        "the property table (.csv) are written beside it."
             });
-            if (offerSetting)
-            {
-                CheckBox dontShow = new CheckBox { Name = "CheckBoxDontShowAtInstruction", Text = "Do not show these instructions again", AutoSize = true, Checked = CommonSettings.getSettings.CheckBoxDontShowAtInstruction };
-                FormClosed += (sender, e) => CommonSettings.getSettings.CheckBoxDontShowAtInstruction = dontShow.Checked;
-                panel.Controls.Add(dontShow);
-            }
             Button close = new Button { Name = "Close", Text = "Close", DialogResult = DialogResult.OK };
             AcceptButton = close;
             CancelButton = close;
