@@ -25,6 +25,7 @@ material 10 ""Concrete"" 128 128 128 30 20
 material 11 ""Glass"" 100 150 200 50 64 ""glass.png""
 view 1 ""{3D}"" active
 view 2 ""Template"" template
+element 7 ""Level 1"" ""Levels""
 element 100 ""Wall A"" ""Walls""
   parameter ""Length"" double 3.5 ""3.50 m""
   parameter ""Level"" elementid 7
@@ -150,6 +151,12 @@ element 100 ""Roof"" ""Roofs""
             Assert.Equal(Path.Combine(folder, "glass.png"), glass.TexturePath);
             Assert.NotEmpty(glass.TextureImageArr);
             Assert.Equal("", materials[0].TexturePath);
+
+            // A texture file that is no image: the table still gets its own material.
+            string[] obj = Export(Model.Replace("glass.png\"", "annex.model\""), out materials);
+            Assert.Equal(3, materials.Count);
+            Assert.Null(materials[1].TextureImageArr);
+            Assert.Equal(new[] { "usemtl 1" }, Group(obj, "Table", "usemtl"));
         }
 
         [Fact]
@@ -158,9 +165,11 @@ element 100 ""Roof"" ""Roofs""
             CommonSettings.getSettings.Normals = true;
             List<VMMaterial> materials;
             string[] obj = Export(Model, out materials);
-            Assert.Equal(new[] { "vn 1 0 0", "vn 0 1 0", "vn 0 0 1" }, Group(obj, "Wall A", "vn"));
-            Assert.Equal(Enumerable.Repeat("vn 0 0 1", 4), Group(obj, "Table", "vn"));
-            Assert.Equal(new[] { "vn 0 0 1", "vn 0 0 1", "vn 0 0 1", "vn 0 0 -1", "vn 0 0 -1", "vn 0 0 -1" }, Group(obj, "Annex", "vn"));
+            Assert.Equal(new[] { "vn 1 0 0", "vn 0 0 -1", "vn 0 1 0" }, Group(obj, "Wall A", "vn"));
+            Assert.Equal(Enumerable.Repeat("vn 0 1 0", 4), Group(obj, "Table", "vn"));
+            Assert.Equal(new[] { "vn 0 1 0", "vn 0 1 0", "vn 0 1 0", "vn 0 -1 0", "vn 0 -1 0", "vn 0 -1 0" }, Group(obj, "Annex", "vn"));
+            Assert.Equal(new[] { "f 11//8 12//9 13//10", "f 11//11 13//12 14//13" }, Group(obj, "Annex", "f"));
+            Assert.Equal(new[] { "f 8 9 10" }, Group(obj, "Tree", "f"));
         }
 
         /// <summary>

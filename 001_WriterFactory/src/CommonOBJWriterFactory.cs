@@ -47,9 +47,12 @@ namespace WriterFactory {
                     _materialWriter.Write("\nKs " + iVmMaterialList[i].SpecularColor.Red.ToString(ci) + " " + iVmMaterialList[i].SpecularColor.Green.ToString(ci) + " " + iVmMaterialList[i].SpecularColor.Blue.ToString(ci));
                 }
 
-                // Opacity comes from the diffuse alpha, so this line needs DiffuseColor to be set
-                // even though the checks above allow it to be null.
-                _materialWriter.Write("\nd " + iVmMaterialList[i].DiffuseColor.Alpha.ToString(ci));
+                // Opacity comes from the diffuse alpha, so a material without DiffuseColor gets no
+                // "d" line.
+                if (iVmMaterialList[i].DiffuseColor != null)
+                {
+                    _materialWriter.Write("\nd " + iVmMaterialList[i].DiffuseColor.Alpha.ToString(ci));
+                }
             }
             // The library is closed here. CloseOpenFiles may close it again later.
             _materialWriter.Close();
@@ -225,6 +228,12 @@ namespace WriterFactory {
                                         normalMatrix.M33 = (originalMatrix.M11 * originalMatrix.M22) - (originalMatrix.M12 * originalMatrix.M21);
 
                                         Point3D tranformedNormal = normalMatrix.Transform(exportNormal);
+                                        if (CommonSettings.getSettings.Y_Z_Flip)
+                                        {
+                                            // Normals turn to Y-up with the points: (x, y, z) is
+                                            // written as (x, z, -y).
+                                            tranformedNormal = new Point3D(tranformedNormal.X, tranformedNormal.Z, -tranformedNormal.Y);
+                                        }
 
                                         _objStreamWriter.Write("\nvn " + Math.Round(tranformedNormal.X, CommonSettings.getSettings.Accuracy).ToString(ci) + " " + Math.Round(tranformedNormal.Y, CommonSettings.getSettings.Accuracy).ToString(ci) + " " + Math.Round(tranformedNormal.Z, CommonSettings.getSettings.Accuracy).ToString(ci));
                                     }
@@ -236,7 +245,9 @@ namespace WriterFactory {
                             // count has to be a multiple of three.
                             for (int i = 0; i < tVMFace.indices.Count; i = i + 3)
                             {
-                                if (CommonSettings.getSettings.Normals)
+                                // A face without normals of its own, such as a textured one, gets
+                                // plain face lines.
+                                if (CommonSettings.getSettings.Normals && tVMFace.normals.Count > 0)
                                 {
                                     // OBJ indices count from 1 across the whole file, so each
                                     // face-local index is offset by the vertices and normals

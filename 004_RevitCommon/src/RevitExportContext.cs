@@ -157,7 +157,7 @@ using AssetScanner; using MaterialModel; namespace RevitModelExport
                     _currentPart = new VMModelContainer.VMPart(element.Name);
                     // Elements of this one category get their geometry read directly from the
                     // element, in addition to the polymesh callbacks.
-                    if (element.Category.Name == ResourceManager.StringResources.sLeW63PtFK(1850))
+                    if (element.Category != null && element.Category.Name == ResourceManager.StringResources.sLeW63PtFK(1850))
                     {
                         this.ExportElementGeometry(_documentStack.Peek(), _uiDocument as UIDocument, _currentElementId as ElementId);
                     }
@@ -373,10 +373,19 @@ using AssetScanner; using MaterialModel; namespace RevitModelExport
                 asset = MyHaX9o7u(key.Item1, key.Item2);
                 if (ProductSettings.CommonSettings.getSettings.Texture && !string.IsNullOrEmpty(asset.Category))
                 {
-                    System.Drawing.Image imgTexture = System.Drawing.Image.FromFile(asset.Category);
                     // The image is saved in its own raw format, so the bytes keep the
-                    // file's original encoding.
-                    asset.ImageData = ImageToBytes(imgTexture);
+                    // file's original encoding. A texture file that is no readable image
+                    // leaves the asset without bytes; the material is still made and cached.
+                    try
+                    {
+                        using (System.Drawing.Image imgTexture = System.Drawing.Image.FromFile(asset.Category))
+                        {
+                            asset.ImageData = ImageToBytes(imgTexture);
+                        }
+                    }
+                    catch (Exception)
+                    {
+                    }
                     if (System.IO.Path.GetExtension(asset.Category).ToLower() == ResourceManager.StringResources.sLeW63PtFK(1894))
                     {
                         asset.ImagePath = ResourceManager.StringResources.sLeW63PtFK(1906);
@@ -502,9 +511,10 @@ using AssetScanner; using MaterialModel; namespace RevitModelExport
                             }
                             xf.materialIndex = _materials.IndexOf(_currentMaterial as VMModelContainer.VMMaterial);
                             xf.faceMaterial = (_currentMaterial as VMModelContainer.VMMaterial);
-                            // Normals share the vertex index list; this is the same list object,
-                            // not a copy.
-                            xf.normalIndices = xf.indices;
+                            // Per-facet normals come three to a facet in facet order, so their
+                            // indices count up; other normals share the vertex index list (the
+                            // same list object, not a copy).
+                            xf.normalIndices = node.DistributionOfNormals == Autodesk.Revit.DB.DistributionOfNormals.OnEachFacet ? Enumerable.Range(0, xf.indices.Count).ToList() : xf.indices;
                             (_currentPart as VMModelContainer.VMPart).AddFace(xf, false);
                             (_boundingBox as VMModelContainer.BoundingBox).UpdateBoundingBox(_currentPart as VMModelContainer.VMPart);
                         }

@@ -29,9 +29,11 @@ namespace CoreTests
             CommonSettings.getSettings.Normals = false;
             // Two triangles sharing an edge, then one whose corners collapse onto one point.
             VMFace face = Triangles(new VMMaterial(), 0, 0, 0, 1, 0, 0, 0, 1, 0, 1, 0, 0, 1, 1, 0, 0, 1, 0, 2, 2, 2, 2, 2, 2, 3, 3, 3);
+            face.uvList.AddRange(Enumerable.Range(0, 9).Select(u => new VMUVPoint(u, 0)));
             VMFace shared = VMFace.ShareFaceVerticeMap(face);
             Assert.Equal(6, shared.vertices.Count);
             Assert.Equal(new[] { 0, 1, 2, 1, 3, 2 }, shared.indices);
+            Assert.Equal(new float[] { 0, 1, 2, 4, 6, 8 }, shared.uvList.Select(uv => uv.U));
             Assert.Empty(shared.normals);
 
             CommonSettings.getSettings.Normals = true;
@@ -39,7 +41,7 @@ namespace CoreTests
             {
                 shared = VMFace.ShareFaceVerticeMap(face);
                 Assert.Single(shared.normals);
-                Assert.Equal(9, shared.normalIndices.Count);
+                Assert.Equal(6, shared.normalIndices.Count);
                 Assert.All(shared.normalIndices, index => Assert.Equal(0, index));
             }
             finally { CommonSettings.getSettings.Normals = false; }
@@ -50,6 +52,10 @@ namespace CoreTests
         {
             VMMaterial red = new VMMaterial { DiffuseColor = new VMColor(1, 0, 0, 1) };
             VMMaterial textured = new VMMaterial { DiffuseColor = new VMColor(0, 1, 0, 1), TexturePath = "wood.png" };
+
+            VMPart pane = new VMPart("pane");
+            pane.AddFace(Triangles(textured, 0, 0, 0, 1, 0, 0, 0, 1, 0));
+            Assert.True(pane.HaveTexture);
 
             VMPart part = new VMPart("wall");
             part.AddFace(Triangles(red, 0, 0, 0, 1, 0, 0, 0, 1, 0));

@@ -81,9 +81,20 @@ namespace CoreTests
         {
             CommonSettings.getSettings.Normals = true;
             string[] obj = File.ReadAllLines(Export(false, Part("Wall"), Part("Door")));
-            Assert.Equal(4, obj.Count(l => l.StartsWith("vn ")));
+            Assert.Equal(Enumerable.Repeat("vn 0 1 0", 4), obj.Where(l => l.StartsWith("vn ")));
             Assert.Contains("f 4//2 5//2 6//2", obj);
             AssertIndicesInFile(obj);
+        }
+
+        [Fact]
+        public void WritesAMaterialWithoutDiffuseColour()
+        {
+            WriterFactoryInterface writer = new CommonOBJWriterFactory();
+            writer.InitFilesAndData(Path.Combine(folder, "bare.obj"), folder, false, "1.0", 1, 0);
+            writer.WriteMaterial(new List<VMMaterial> { new VMMaterial(null, null, null, null), blue });
+            writer.CloseOpenFiles();
+            string[] mtl = File.ReadAllLines(Path.Combine(folder, "bare.mtl"));
+            Assert.Equal(new[] { "newmtl 0", "newmtl 1", "Kd 0 0 1", "d 1" }, mtl.Where(l => l.StartsWith("newmtl") || l.StartsWith("Kd") || l.StartsWith("d ")));
         }
 
         [Fact]

@@ -40,7 +40,7 @@ namespace RevitCommon2016Tests
         {
             Document document = Open(Model).Application.ActiveUIDocument.Document;
             Dictionary<string, string> properties = new RvtProperty().GetProperties(document.GetElement(new ElementId(100)));
-            Assert.Equal(new Dictionary<string, string> { { "Length", "3.50 m" }, { "Level", "Wall A" }, { "Phase", "-1" }, { "Structural", "true" }, { "Bound", "false" }, { "Count", "4" }, { "Mark", "W1" }, { "Hidden", "Unexposed parameter." } }, properties);
+            Assert.Equal(new Dictionary<string, string> { { "Length", "3.50 m" }, { "Level", "Level 1" }, { "Phase", "-1" }, { "Structural", "true" }, { "Bound", "false" }, { "Count", "4" }, { "Mark", "W1" }, { "Hidden", "Unexposed parameter." } }, properties);
         }
 
         [Fact]
@@ -67,11 +67,18 @@ namespace RevitCommon2016Tests
         }
 
         [Fact]
-        public void UnknownUnitLeavesLengthsUnscaled()
+        public void ScalesLengthsAlikeOnEachCallAndLeavesUnknownUnits()
         {
             string unit = CommonSettings.getSettings.Unit;
-            CommonSettings.getSettings.Unit = "Furlongs";
-            try { Assert.Equal(1, new UnitConverter().ConvertLength()); }
+            UnitConverter converter = new UnitConverter();
+            try
+            {
+                CommonSettings.getSettings.Unit = "#1348|*";
+                Assert.Equal(30.48, converter.ConvertLength(), 6);
+                Assert.Equal(30.48, converter.ConvertLength(), 6);
+                CommonSettings.getSettings.Unit = "Furlongs";
+                Assert.Equal(1, converter.ConvertLength());
+            }
             finally { CommonSettings.getSettings.Unit = unit; }
         }
     }

@@ -3,6 +3,7 @@ using System.IO;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using CsvExport;
+using MaterialModel;
 using ModelExport;
 using ProductSettings;
 using Revit_Common;
@@ -42,7 +43,7 @@ namespace RevitCommon2018Tests
             List<string> columns = new List<string> { "Mark" };
             Dictionary<string, string> properties = new RvtProperty().GetProperties(document.GetElement(new ElementId(100)), columns);
             Assert.Equal("3.50 m", properties["Length"]);
-            Assert.Equal("Wall A", properties["Level"]);
+            Assert.Equal("Level 1", properties["Level"]);
             Assert.Equal("-1", properties["Phase"]);
             Assert.Equal("True", properties["Structural"]);
             Assert.Equal("False", properties["Bound"]);
@@ -76,12 +77,27 @@ namespace RevitCommon2018Tests
         }
 
         [Fact]
-        public void UnknownUnitLeavesLengthsUnscaled()
+        public void ScalesLengthsAlikeOnEachCallAndLeavesUnknownUnits()
         {
             string unit = CommonSettings.getSettings.Unit;
-            CommonSettings.getSettings.Unit = "Furlongs";
-            try { Assert.Equal(1, new LengthUnitScaler().GetScaledLength()); }
+            LengthUnitScaler scaler = new LengthUnitScaler();
+            try
+            {
+                CommonSettings.getSettings.Unit = "OStU6X8IubhUqAzlCIIV";
+                Assert.Equal(30.48, scaler.GetScaledLength(), 6);
+                Assert.Equal(30.48, scaler.GetScaledLength(), 6);
+                CommonSettings.getSettings.Unit = "Furlongs";
+                Assert.Equal(1, scaler.GetScaledLength());
+            }
             finally { CommonSettings.getSettings.Unit = unit; }
+        }
+
+        [Fact]
+        public void RenderMaterialsDifferByEachColour()
+        {
+            RenderMaterial first = new RenderMaterial { DisplayColor = new Color(150, 150, 20) };
+            Assert.False(first.Equals(new RenderMaterial { DisplayColor = new Color(200, 200, 20) }));
+            Assert.True(first.Equals(new RenderMaterial { DisplayColor = new Color(150, 150, 20) }));
         }
     }
 }

@@ -86,6 +86,12 @@ namespace VMModelContainer
                 if (uniuc3DVertices.ContainsKey(uniqueVertices[idx]) == false)
                 {
                     uniuc3DVertices.Add(uniqueVertices[idx], lastVertex);
+                    // A merged point keeps the UV of its first occurrence, so the output's UVs
+                    // stay one per point.
+                    if (idx < iFace.uvList.Count)
+                    {
+                        oFace.uvList.Add(iFace.uvList[idx]);
+                    }
                     if (idx != lastVertex)
                     {
                         redundantVertices.Add(idx, lastVertex);
@@ -183,10 +189,16 @@ namespace VMModelContainer
                 }
 
 
-                // Unlike vertex triangles, no collapsed check is made here, so normalIndices
-                // always keeps three entries per input triangle.
+                // A triangle left out of the index list for its collapsed corners is left out
+                // here too, so each normal triangle stays with its vertex triangle.
+                int triangle = 0;
                 foreach (tridata chunk in unrefNormalsInFaces)
                 {
+                    tridata corners = unrefVerticesInFaces[triangle++];
+                    if ((corners.VertexIndices[0] == corners.VertexIndices[1]) || (corners.VertexIndices[1] == corners.VertexIndices[2]) || (corners.VertexIndices[2] == corners.VertexIndices[0]))
+                    {
+                        continue;
+                    }
                     oFace.normalIndices.Add(chunk.VertexIndices[0]);
                     oFace.normalIndices.Add(chunk.VertexIndices[1]);
                     oFace.normalIndices.Add(chunk.VertexIndices[2]);

@@ -91,19 +91,18 @@ namespace VMModelContainer
         {
             if (!mergeFaces)
             {
-                // The flags are updated only while the part still counts as single-material and
-                // already has a face. The first face therefore never sets HaveTexture on this
-                // path.
+                // The material flag is updated only while the part still counts as
+                // single-material and already has a face; any textured face sets HaveTexture.
                 if (IsSameMaterial && faceList.Count > 0)
                 {
                     if (!faceList[0].faceMaterial.Equals(face.faceMaterial))
                     {
                         IsSameMaterial = false;
                     }
-                    if (face.faceMaterial.TexturePath != "")
-                    {
-                        HaveTexture = true;
-                    }
+                }
+                if (face.faceMaterial.TexturePath != "")
+                {
+                    HaveTexture = true;
                 }
                 faceList.Add(face);
                 return;

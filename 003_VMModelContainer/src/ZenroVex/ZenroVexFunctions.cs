@@ -83,7 +83,9 @@ namespace ZenroVex {
 
             System.Windows.Forms.DialogResult returnResult = default(System.Windows.Forms.DialogResult);
 
-            returnResult = ShowSettingsDialog(new UserInterface.ProductSettingsDialog());
+            using (UserInterface.ProductSettingsDialog settingsDialog = new UserInterface.ProductSettingsDialog()) {
+                returnResult = ShowSettingsDialog(settingsDialog);
+            }
             if (returnResult == System.Windows.Forms.DialogResult.Cancel) {
                 // User has clicked cancel button
                 return false;

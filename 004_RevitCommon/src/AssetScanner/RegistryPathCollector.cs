@@ -260,9 +260,9 @@ namespace AssetScanner
                 return resolved;
             }
 
-            // As a last resort, only the bare name is looked up in the collected folders. A rooted
-            // path that reaches here is joined onto each folder whole.
-            resolved = FindInSearchPaths(resolved);
+            // As a last resort, only the bare name is looked up in the collected folders, a rooted
+            // path's too.
+            resolved = FindInSearchPaths((string)GetFileName(resolved));
             return resolved;
         }
         /// <summary>

@@ -42,7 +42,7 @@ namespace Revit_Common
                             ElementId id = param.AsElementId();
                             if (id.IntegerValue >= 0)
                             {
-                                text += element.Name;
+                                text += element.Document.GetElement(id).Name;
                             }
                             else
                             {

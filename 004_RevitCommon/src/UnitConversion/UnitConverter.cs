@@ -22,6 +22,8 @@ namespace UnitConversion
 		/// </summary>
 		public double ConvertLength()
 		{
+			// Each call starts again from the stored metres-per-foot base.
+			double lengthFactor = this.lengthFactor;
 			string text = (string)GetSettingsUnit(GetCommonSettings());
 
 			// Unit names come from string resources by index, and matching is exact and

@@ -40,8 +40,11 @@ namespace ViewExport
                 // conversion.
                 if (!ProductSettings.CommonSettings.getSettings.CheckBoxDontShowAtConvert)
                 {
-                    ProductSettingsDialog nForm = new ProductSettingsDialog();
-                    DialogResult k = nForm.ShowDialog();
+                    DialogResult k;
+                    using (ProductSettingsDialog nForm = new ProductSettingsDialog())
+                    {
+                        k = nForm.ShowDialog();
+                    }
                     // Cancelling or aborting settings stops before any file dialog or export work.
                     if (k == DialogResult.Cancel || k == DialogResult.Abort) { return Result.Failed; }
                 }
@@ -108,7 +111,14 @@ namespace ViewExport
                 using (CustomExporter exporter = new CustomExporter(commandData.Application.ActiveUIDocument.Document, exportContext))
                 {
                     exporter.IncludeGeometricObjects = true;
-                    view3D.SetRenderingSettings(view3D.GetRenderingSettings());
+                    // Writing the view's rendering settings back changes the view, so it runs in a
+                    // transaction of its own.
+                    using (Transaction transaction = new Transaction(document, "Rendering settings"))
+                    {
+                        transaction.Start();
+                        view3D.SetRenderingSettings(view3D.GetRenderingSettings());
+                        transaction.Commit();
+                    }
                     exporter.Export(view3D);
                 }
 

@@ -306,15 +306,25 @@ namespace MaterialModel
         }
 
         /// <summary>
-        /// Equality compares hash codes only, so two materials with different settings that happen
-        /// to hash alike count as equal. Name, texture paths, image data, tags and sort index never
-        /// take part.
+        /// Equality compares the values that the hash code is made of. Name, texture paths, image
+        /// data, tags and sort index never take part.
         /// </summary>
         public bool Equals(RenderMaterial other)
         {
             if (other == null)
                 return false;
-            return (this.GetHashCode() == other.GetHashCode());
+            return this.Title == other.Title &&
+                    this.DisplayColor.Red == other.DisplayColor.Red &&
+                    this.DisplayColor.Green == other.DisplayColor.Green &&
+                    this.DisplayColor.Blue == other.DisplayColor.Blue &&
+                    this.Glossiness == other.Glossiness &&
+                    this.Reflectance == other.Reflectance &&
+                    this.Category == other.Category &&
+                    this.UvScaleX == other.UvScaleX &&
+                    this.UvScaleY == other.UvScaleY &&
+                    this.UvOffsetX == other.UvOffsetX &&
+                    this.UvOffsetY == other.UvOffsetY &&
+                    this.BumpStrength == other.BumpStrength;
         }
 
         /// <summary>

@@ -246,7 +246,8 @@ namespace RevitRegistryScan
                 return result;
             }
             // A relative path is reduced to its bare file name, so "maps\wood.png" is looked up as
-            // "wood.png". A rooted path keeps its full text.
+            // "wood.png". A rooted path keeps its full text for the check below; the search
+            // folders are asked for the bare file name either way.
             if (!IsRootedPath(result))
             {
                 result = (string)GetFileNameOnly(result);
@@ -255,7 +256,7 @@ namespace RevitRegistryScan
             {
                 return result;
             }
-            return FindInSearchPaths(result);
+            return FindInSearchPaths((string)GetFileNameOnly(result));
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]

@@ -189,7 +189,7 @@ namespace RevitViewExport
                     // Elements whose category name matches this string also have their geometry
                     // read directly from the element, in addition to what the export walk
                     // delivers.
-                    if (AreStringsEqual(GetCategoryName(GetCategory(o)), GetLocalizedString(1850)))
+                    if (GetCategory(o) != null && AreStringsEqual(GetCategoryName(GetCategory(o)), GetLocalizedString(1850)))
                     {
                         ProcessElementGeometry(documentStack.Peek(), (UIDocument)uiDocument, (ElementId)currentElementId);
                     }
@@ -413,8 +413,18 @@ namespace RevitViewExport
 
                 if (ShouldExportTextures(GetCommonSettings()) && !IsNullOrEmptyString(GetMaterialTexturePath(renderMaterial)))
                 {
-                    image = (Image)LoadImageFromFile(GetMaterialTexturePath(renderMaterial));
-                    SetImageBytes(renderMaterial, ImageToBytes(image));
+                    // A texture file that is no readable image leaves the material without image
+                    // bytes; the material is still made and cached.
+                    try
+                    {
+                        using (image = (Image)LoadImageFromFile(GetMaterialTexturePath(renderMaterial)))
+                        {
+                            SetImageBytes(renderMaterial, ImageToBytes(image));
+                        }
+                    }
+                    catch (Exception)
+                    {
+                    }
 
                     // The texture's file extension, compared in lower case, picks which of
                     // two type strings is stored with the image.
@@ -571,8 +581,9 @@ namespace RevitViewExport
                             s.materialIndex = materials.IndexOf((VMMaterial)currentMaterial);
                             s.faceMaterial = (VMMaterial)currentMaterial;
                             // Normals share the vertex index list, which matches per-point normals
-                            // where there is one normal per point.
-                            s.normalIndices = s.indices;
+                            // where there is one normal per point; per-facet normals come three to
+                            // a facet in facet order, so their indices count up.
+                            s.normalIndices = GetDistributionOfNormals(a) == DistributionOfNormals.OnEachFacet ? new List<int>(System.Linq.Enumerable.Range(0, s.indices.Count)) : s.indices;
                             AddFaceToPart(currentPart, s, false);
                             UpdateBounds(boundingBox, currentPart);
                         }

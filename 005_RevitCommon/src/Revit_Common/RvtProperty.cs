@@ -25,10 +25,10 @@ namespace Revit_Common
                             var id = para.AsElementId();
 
                             // Only negative ids, such as built-in or invalid references, are
-                            // written as numbers; any non-negative id is written as the owning
-                            // element's name, not the referenced element's.
+                            // written as numbers; any non-negative id is written as the
+                            // referenced element's name.
                             if (id.IntegerValue >= 0)
-                                value += element.Name;
+                                value += element.Document.GetElement(id).Name;
                             else
                                 value += id.IntegerValue.ToString();
                             break;

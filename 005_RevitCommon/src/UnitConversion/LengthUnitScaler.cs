@@ -24,6 +24,8 @@ namespace UnitConversion
 
         public double GetScaledLength()
         {
+            // Each call starts again from the stored meters-per-foot base.
+            double m = this.m;
             // Each case multiplies the meters-per-foot base by the target unit per meter, e.g.
             // 1000 × 0.3048 = 304.8 mm per foot.
             switch ((string)ProductSettings.CommonSettings.getSettings.Unit)
@@ -59,8 +61,6 @@ m = 3.937007874e+07 * m; break;
 default:
 m = 1d; break;
 }
-            // Each call multiplies the stored factor again, so a second call on the same instance
-            // compounds the scale.
             return m;
         }
 

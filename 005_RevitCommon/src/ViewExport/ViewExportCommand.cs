@@ -53,7 +53,11 @@ namespace ViewExport
             // convert time; Cancel and Abort both end the command as failed.
             if (!CommonSettings.getSettings.CheckBoxDontShowAtConvert)
             {
-                DialogResult productSettingsResult = new ProductSettingsDialog().ShowDialog();
+                DialogResult productSettingsResult;
+                using (ProductSettingsDialog productSettingsDialog = new ProductSettingsDialog())
+                {
+                    productSettingsResult = productSettingsDialog.ShowDialog();
+                }
                 if (productSettingsResult == DialogResult.Cancel)
                 {
                     return Result.Failed;
@@ -113,9 +117,14 @@ namespace ViewExport
             {
                 exporter.IncludeGeometricObjects = true;
                 // Reading and writing back the same rendering settings leaves the view unchanged
-                // but runs before the export.
+                // but runs before the export; as a change to the view it needs its own transaction.
                 RenderingSettings currentViewRenderingSettings = viewPerspective.GetRenderingSettings();
-                viewPerspective.SetRenderingSettings(currentViewRenderingSettings);
+                using (Transaction transaction = new Transaction(document, "Rendering settings"))
+                {
+                    transaction.Start();
+                    viewPerspective.SetRenderingSettings(currentViewRenderingSettings);
+                    transaction.Commit();
+                }
                 exporter.Export(viewPerspective);
             }
             finally

@@ -54,6 +54,7 @@ namespace Autodesk.Revit.DB
 
         public ElementId Id { get; internal set; }
         public string Name { get; internal set; }
+        public Document Document { get; internal set; }
         public Category Category { get; internal set; }
         public bool IsValidObject
         {
@@ -196,8 +197,15 @@ namespace Autodesk.Revit.DB
             return renderingSettings;
         }
 
+        /// <summary>
+        /// A change to the model: as in Revit, it needs an open transaction.
+        /// </summary>
         public void SetRenderingSettings(RenderingSettings settings)
         {
+            if (!Document.InTransaction)
+            {
+                throw new InvalidOperationException("Attempt to modify the model outside of a transaction.");
+            }
             renderingSettings = settings;
         }
     }
@@ -220,6 +228,7 @@ namespace Autodesk.Revit.DB
         internal readonly List<Element> ModelElements = new List<Element>();
         internal readonly List<ElementId> Selection = new List<ElementId>();
         internal bool ComputeVolumes;
+        internal bool InTransaction;
 
         public string PathName { get; internal set; } = "";
         public View ActiveView { get; internal set; }
@@ -229,6 +238,34 @@ namespace Autodesk.Revit.DB
         {
             Element element;
             return id != null && Elements.TryGetValue(id, out element) ? element : null;
+        }
+    }
+
+    /// <summary>
+    /// Opens the document for changes between Start and Commit; disposed uncommitted, it closes it.
+    /// </summary>
+    public class Transaction : IDisposable
+    {
+        private readonly Document document;
+
+        public Transaction(Document document, string name)
+        {
+            this.document = document;
+        }
+
+        public void Start()
+        {
+            document.InTransaction = true;
+        }
+
+        public void Commit()
+        {
+            document.InTransaction = false;
+        }
+
+        public void Dispose()
+        {
+            document.InTransaction = false;
         }
     }
 

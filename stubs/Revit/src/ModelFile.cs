@@ -157,6 +157,7 @@ namespace Autodesk.Revit.DB
 
         private static void Add(Document document, Element element)
         {
+            element.Document = document;
             document.Elements.Add(element.Id, element);
         }
 
